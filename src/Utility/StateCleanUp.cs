@@ -123,7 +123,7 @@ namespace TTCleanStates.Utility
         {
             string commonPath = Path.Combine(Helpers.UserAppData, "Intuit\\TurboTax", "TY21");
             //for home and business, it would be Home
-            currentSKU = currentSKU.ToLower().Replace("home and business", "Home");
+            currentSKU = currentSKU.ToLower().Replace("homeandbusiness", "Home");
 
             // The edition name is lower-cased before it is used in the path; for example "Deluxe"
             // becomes "deluxe".

@@ -158,6 +158,8 @@ namespace TTCleanStates.Tests
 
         public void Dispose()
         {
+            // A view model that switched to the business edition leaves the process-wide helper there.
+            InstallHelper.Instance.setTTBiz(false);
             Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
             if (Directory.Exists(Path.Combine(Helpers.ProgramData, "Intuit")))
             {

@@ -4,39 +4,19 @@ using System.Windows.Input;
 namespace TTCleanStates.Mediator
 {
     /// <summary>
-    /// A command over an execute and a can-execute delegate; the window re-queries CanExecute
-    /// whenever WPF suggests it.
+    /// A command over an execute and a can-execute delegate that ignore the command parameter.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action execute;
-        private readonly Func<bool> canExecute;
-
         public RelayCommand(Action execute, Func<bool> canExecute)
+            : base(parameter => execute(), parameter => canExecute())
         {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            execute();
         }
     }
 
     /// <summary>
-    /// A command whose delegates take the command parameter as T.
+    /// A command whose delegates take the command parameter as T; the window re-queries
+    /// CanExecute whenever WPF suggests it.
     /// </summary>
     public class RelayCommand<T> : ICommand
     {

@@ -87,22 +87,17 @@ namespace TTCleanStates.Tests
 
         /// <summary>
         /// The edition folder's forms cache (Cache, perwin.ini, the state's FAXML file), then the
-        /// update service's download cache (Global, Data).
+        /// update service's download cache (Global, Data), each holding a file. Returns their paths.
         /// </summary>
-        public string[] Caches(string editionFolder, string abbreviation)
+        public string[] AddCaches(string editionFolder, string abbreviation)
         {
             string edition = Path.Combine(Root, "AppData", "Intuit", "TurboTax", "TY21", editionFolder);
             string download = Path.Combine(Helpers.ProgramData, "Intuit", "Common", "Update Service", "v4");
-            return new[]
+            string[] caches =
             {
                 Path.Combine(edition, "Cache"), Path.Combine(edition, "perwin.ini"), Path.Combine(edition, "FAXML", "S2021Z" + abbreviation + ".xml"),
                 Path.Combine(download, "Global"), Path.Combine(download, "Data")
             };
-        }
-
-        public string[] AddCaches(string editionFolder, string abbreviation)
-        {
-            string[] caches = Caches(editionFolder, abbreviation);
             foreach (string cache in caches)
             {
                 string file = Path.HasExtension(cache) ? cache : Path.Combine(cache, "cached.dat");

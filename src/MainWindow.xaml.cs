@@ -56,8 +56,8 @@ namespace TTCleanStates
             MessageBox.Show(error, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
         }
         /// <summary>
-        /// The wait cursor is set on start and reset only in the end handler, so a removal that
-        /// throws before the end event leaves it showing.
+        /// The wait cursor is set on start and reset in the end handler, which a removal that throws
+        /// raises too.
         /// </summary>
         private void OnStatesRemoveStartEvent()
         {

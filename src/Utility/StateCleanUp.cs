@@ -44,15 +44,16 @@ namespace TTCleanStates.Utility
                     {
                         //try again
                         success = CleanUpESDCache();
-                        //start service if succesfull
-                        if (success && (success = Helpers.StartService(intuitUpdaterSvcName, 60000)))
+                        //start service, whether or not the retried delete succeeded
+                        if (Helpers.StartService(intuitUpdaterSvcName, 60000))
                         {
-                            // success ends up true only if the retried delete and the restart both
-                            // succeeded, so a service left stopped also skips the uninstall.
                             Logger.Instance.Info("Service restart success");
                         }
                         else
                         {
+                            // success ends up true only if the retried delete and the restart both
+                            // succeeded, so a service left stopped also skips the uninstall.
+                            success = false;
                             Logger.Instance.Info("Unable to start service");
                         }
                     }
@@ -107,9 +108,10 @@ namespace TTCleanStates.Utility
                             }
                         }
                     }
+                    return uninstall_succeded;
                 }
             }
-            // Every path, including a full success, ends up returning false here.
+            // A cache that could not be cleared ends here, before the uninstall.
             return false;
         }
 
@@ -216,6 +218,7 @@ namespace TTCleanStates.Utility
                 Thread.Sleep(20 * 1000);//20s
             }
             if (proc.HasExited) { exitCode = proc.ExitCode; }
+            proc.Dispose();
             return exitCode == 0;
         }
     }

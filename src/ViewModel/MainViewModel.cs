@@ -351,6 +351,9 @@ namespace TTCleanStates.ViewModel
             catch (Exception e)
             {
                 Utility.Logger.Instance.Error("MainViewModel:ExecutePerStatesRemoveCommand() - " + e.Message);
+                StatesRemoveErrorEvent?.Invoke("Unable to remove the States of " + applicationName + ": " + e.Message);
+                this.NotifyPerStatesRemoveProgressEvent(false);
+                this.IsPerStatesRemoveEnabled = true;
             }
 
             // Flushes the log on every exit path, whether removal ran, was declined or failed.
@@ -479,6 +482,8 @@ namespace TTCleanStates.ViewModel
             catch (Exception e)
             {
                 Utility.Logger.Instance.Error("MainViewModel:ExecuteSingleStatesRemoveCommand() - " + e.Message);
+                StatesRemoveErrorEvent?.Invoke("Unable to remove " + stateFSInfo?.DisplayName + ": " + e.Message);
+                this.NotifyPerStatesRemoveProgressEvent(false);
             }
             Utility.Logger.Instance.FlushIt();
         }

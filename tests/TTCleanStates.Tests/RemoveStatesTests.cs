@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using TTCleanStates.Model;
 using TTCleanStates.Utility;
 using TTCleanStates.ViewModel;
 using Xunit;
@@ -56,6 +57,32 @@ namespace TTCleanStates.Tests
                 Assert.False(File.Exists(TestHost.UninstallLog("New York")));
                 Assert.False(Directory.Exists(newYorkForms));
                 Assert.True(File.Exists(Path.Combine(host.Desktop, "nyi_2021_BackUp_" + Helpers.StartUpTimeStampAsFileName, "forms.dat")));
+                Assert.True(viewModel.IsPerStatesRemoveEnabled);
+            }
+        }
+
+        [Fact]
+        public void AFailedCleanUpIsReportedAndEndsTheRemoval()
+        {
+            using (var host = new TestHost())
+            {
+                host.Install(false, "Deluxe");
+                string productCode = Guid.NewGuid().ToString("B");
+                string formsDir = host.AddState(false, "cai", productCode);
+                FormsetInfo california = FormsetInfoMapUtility.GetFormsetInfoList(false).Single(f => f.MCT == "cai");
+
+                Assert.False(StateCleanUp.PerformCleanUp(california, "wcaiper", "not a product code", "Deluxe"));
+                Assert.True(StateCleanUp.PerformCleanUp(california, "wcaiper", productCode, "Deluxe"));
+
+                // Without the Forms folder, the clean-up throws after the uninstall.
+                Directory.Delete(Path.GetDirectoryName(formsDir), true);
+                var viewModel = new MainViewModel();
+                var events = TestHost.WireWindow(viewModel, true);
+                viewModel.RemoveSingleState.Execute(viewModel.FormsetInfoList.Single(f => f.MCT == "cai"));
+                viewModel.PerStatesRemoveCommand.Execute(null);
+
+                Assert.Equal(new[] { "confirm", "start", "error", "end", "confirm", "start", "error", "end" },
+                    events.Select(e => e.StartsWith("error: Unable to remove") ? "error" : e));
                 Assert.True(viewModel.IsPerStatesRemoveEnabled);
             }
         }

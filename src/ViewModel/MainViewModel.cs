@@ -533,7 +533,7 @@ namespace TTCleanStates.ViewModel
             formsPath = installConfigFilePath + "Forms";
             installConfigFilePath = System.IO.Path.Combine(installConfigFilePath, "Installer\\Config.xml");
 
-            if (!string.IsNullOrWhiteSpace(installConfigFilePath))
+            if (!string.IsNullOrWhiteSpace(installDir))
             {
                 productConfiguration = GetProductConfiguration(installConfigFilePath);
                 XmlNode nodeProduct = productConfiguration.SelectSingleNode("ProductConfiguration");

@@ -14,6 +14,9 @@ namespace TTCleanStates.Tests
         {
             using (var host = new TestHost())
             {
+                // With the product not installed, the start shows nothing.
+                Assert.Equal(string.Empty, new MainViewModel().CurrentProductTitle);
+
                 string installDir = host.Install(false, "Premier");
                 host.WriteEntitlement(false,
                     "<Item Type=\"tt_state\" Name=\"California\" Value=\"S2021ZCA\" PaymentMethod=\"Purchased\" />" +

@@ -4,12 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using TTCleanStates.Model;
-using TTCleanStates.Utility;
 
 namespace TTCleanStates.Utility
 {
     /// <summary>
-    /// Runs the repair steps in a fixed order: the forms cache, then the update service's download
+    /// Runs the clean-up steps in a fixed order: the forms cache, then the update service's download
     /// cache, then the uninstall, then the leftover forms folder. Each step runs only if the step
     /// before it succeeded.
     /// </summary>
@@ -24,17 +23,17 @@ namespace TTCleanStates.Utility
         /// 2. Stop a service and clean up ESD Local Cache
         /// 3. Start the service
         /// 4. Uninstall the state
-        /// 5. Clean up state forms, if present after uninstaling state
+        /// 5. Clean up state forms, if present after uninstalling state
         /// </summary>
-        public static bool PerformCleanUp(FormsetInfo stateFSInfo, string stateMCTCode, string stateGUID, string currentSKU)
+        public static bool PerformCleanUp(FormsetInfo stateFSInfo, string stateMSICode, string stateGUID, string currentSKU)
         {
-            // step -1: clean up ttd cache
+            // step 1: clean up ttd cache
             if (CleanUpTTDCacheFolder(currentSKU, stateFSInfo.Abbreviation))
             {
-                // 0: try deleting ESDCache
+                // step 2: try deleting ESDCache
                 bool success = CleanUpESDCache();
 
-                // step -1: if failed stop service and try deleting ESDCache
+                // if failed stop service and try deleting ESDCache
                 if (!success)
                 {
                     // The download cache may fail to delete while the update service is running.
@@ -44,7 +43,7 @@ namespace TTCleanStates.Utility
                     {
                         //try again
                         success = CleanUpESDCache();
-                        //start service, whether or not the retried delete succeeded
+                        //step 3: start service, whether or not the retried delete succeeded
                         if (Helpers.StartService(intuitUpdaterSvcName, 60000))
                         {
                             Logger.Instance.Info("Service restart success");
@@ -65,29 +64,29 @@ namespace TTCleanStates.Utility
                     }
                 }
 
-                //Step 2: proceed with uninstalling state forms, if step 1 was successfull
+                //proceed with uninstalling state forms, if the caches were cleared
                 if (success)
                 {
-                    //Step 3: Uninstall the state forms
-                    bool uninstall_succeded = UninstallState(stateGUID, stateFSInfo.DisplayName);
-                    //Step 4: clean up forms folder
+                    //step 4: Uninstall the state forms
+                    bool uninstallSucceeded = UninstallState(stateGUID, stateFSInfo.DisplayName);
+                    //step 5: clean up forms folder
 
                     string formsPathPattern = Path.Combine(InstallHelper.Instance.FormsInstallDir, stateFSInfo.MCT + "_");
                     // Takes the first forms folder whose name begins with the formset's MCT plus
                     // an underscore, or an empty string if there is none. Any other matches are
                     // left untouched.
-                    string sourceDircValueToBeBackedUpStep4 = Directory.GetDirectories(InstallHelper.Instance.FormsInstallDir).Where(s => s.StartsWith(formsPathPattern)).FirstOrDefault() ?? "";
+                    string stateFormsDir = Directory.GetDirectories(InstallHelper.Instance.FormsInstallDir).Where(s => s.StartsWith(formsPathPattern)).FirstOrDefault() ?? "";
 
 
-                    if (!string.IsNullOrWhiteSpace(sourceDircValueToBeBackedUpStep4) && Directory.Exists(sourceDircValueToBeBackedUpStep4))
+                    if (!string.IsNullOrWhiteSpace(stateFormsDir) && Directory.Exists(stateFormsDir))
                     {
                         // If the uninstall succeeded, a folder that is still present is leftover
                         // and gets deleted. If the uninstall failed, the folder may still hold the
                         // user's forms, so it is moved to the desktop instead.
-                        if (uninstall_succeded)
+                        if (uninstallSucceeded)
                         {
-                            Logger.Instance.Info($"Dir {sourceDircValueToBeBackedUpStep4} exists even after uninstallation; Forcing removal.");
-                            Helpers.DeleteDirRecursively(sourceDircValueToBeBackedUpStep4);
+                            Logger.Instance.Info($"Dir {stateFormsDir} exists even after uninstallation; Forcing removal.");
+                            Helpers.DeleteDirRecursively(stateFormsDir);
                         }
                         else
                         {
@@ -96,9 +95,9 @@ namespace TTCleanStates.Utility
                             {
                                 // The startup timestamp in the name keeps this backup from
                                 // colliding with backups made on earlier runs.
-                                string dirName = new DirectoryInfo(sourceDircValueToBeBackedUpStep4).Name + "_BackUp_" + Helpers.StartUpTimeStampAsFileName;
+                                string dirName = new DirectoryInfo(stateFormsDir).Name + "_BackUp_" + Helpers.StartUpTimeStampAsFileName;
                                 string backUpFormFolderinDesktop = Path.Combine(Helpers.UserDesktop, dirName);
-                                Helpers.MoveDir(sourceDircValueToBeBackedUpStep4, backUpFormFolderinDesktop);
+                                Helpers.MoveDir(stateFormsDir, backUpFormFolderinDesktop);
                                 Logger.Instance.Info("Your " + stateFSInfo.DisplayName + " forms are backed up at:  " + backUpFormFolderinDesktop);
                             }
                             catch (Exception ex)
@@ -108,7 +107,7 @@ namespace TTCleanStates.Utility
                             }
                         }
                     }
-                    return uninstall_succeded;
+                    return uninstallSucceeded;
                 }
             }
             // A cache that could not be cleared ends here, before the uninstall.
@@ -187,7 +186,7 @@ namespace TTCleanStates.Utility
         /// Runs a silent msiexec uninstall with a verbose log written to the application directory.
         /// Returns true only if the process exits with code 0.
         /// </summary>
-        private static bool UninstallState(String stateGUID, string stateName)
+        private static bool UninstallState(string stateGUID, string stateName)
         {
             int exitCode = -1;
 

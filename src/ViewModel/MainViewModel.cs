@@ -386,10 +386,10 @@ namespace TTCleanStates.ViewModel
             return true;
         }
 
-        private void UninstallOrCleanUpState(FormsetInfo stateFSInfo, string stateMCTCode, string stateGUID)
+        private void UninstallOrCleanUpState(FormsetInfo stateFSInfo, string stateMSICode, string stateGUID)
         {
             Utility.Logger.Instance.Info("MainViewModel:UninstallState() - Begin " + stateFSInfo + " GUID: " + stateGUID);
-            TTCleanStates.Utility.StateCleanUp.PerformCleanUp(stateFSInfo, stateMCTCode, stateGUID, currentSKU);
+            TTCleanStates.Utility.StateCleanUp.PerformCleanUp(stateFSInfo, stateMSICode, stateGUID, currentSKU);
             Utility.Logger.Instance.Info("MainViewModel:UninstallState() - End  " + stateFSInfo);
         }
 

@@ -41,7 +41,7 @@ namespace TTCleanStates.ViewModel
         private ObservableCollection<IEntitlementInstalledItem> installedUpgrades = new ObservableCollection<IEntitlementInstalledItem>();
         private ObservableCollection<FormsetInfo> formsetInfoList = new ObservableCollection<FormsetInfo>();
 
-        private Dictionary<string, string> AllStateGUIDs = null;
+        private Dictionary<string, string> allStateGUIDs = null;
         private XmlDocument productConfiguration;
         private FormsetInfo selectedFormsetInfo;
         private InstalledState selectedInstalledState = null;
@@ -58,7 +58,7 @@ namespace TTCleanStates.ViewModel
 
         private RelayCommand _perStatesRemoveCommand;
         private RelayCommand _repairStateCommand;
-        private ICommand myRemoveSingleState;
+        private ICommand _removeSingleStateCommand;
 
         public string PurchaseProductName
         {
@@ -264,14 +264,14 @@ namespace TTCleanStates.ViewModel
         {
             get
             {
-                if (myRemoveSingleState == null)
+                if (_removeSingleStateCommand == null)
                 {
-                    myRemoveSingleState = new RelayCommand<FormsetInfo>(
+                    _removeSingleStateCommand = new RelayCommand<FormsetInfo>(
                         p => ExecuteSingleStatesRemoveCommand(p),
                         p => CanExecuteSingleStateRemoveCommand());
                 }
 
-                return myRemoveSingleState;
+                return _removeSingleStateCommand;
             }
         }
 
@@ -307,9 +307,9 @@ namespace TTCleanStates.ViewModel
                                 }
                                 else
                                 {
-                                    foreach (string s in rk.GetValueNames())
+                                    foreach (string stateMSICode in rk.GetValueNames())
                                     {
-                                        var value = rk.GetValue(s);
+                                        var value = rk.GetValue(stateMSICode);
                                         if (value == null)
                                         {
                                             Utility.Logger.Instance.Debug("Unable to find TT Installation reg value");
@@ -319,23 +319,23 @@ namespace TTCleanStates.ViewModel
                                             string mctCode = "";
                                             // The code is the three characters after the first
                                             // one, read only when the name is longer than four
-                                            // characters; for example "wcaper" gives "cap".
+                                            // characters; for example "wcaiper" gives "cai".
                                             // Shorter names keep an empty code, which may match no
                                             // formset.
-                                            if (s.Length > 4)
+                                            if (stateMSICode.Length > 4)
                                             {
-                                                mctCode = s.Substring(1, 3);
+                                                mctCode = stateMSICode.Substring(1, 3);
                                             }
 
                                             // SingleOrDefault throws if two formsets share this
                                             // code, and the exception ends the whole loop in the
                                             // catch below.
-                                            var tempFormSetInfo = FormsetInfoList.SingleOrDefault(x => x.MCT == mctCode);
-                                            if (s != null)
+                                            var stateFormsetInfo = FormsetInfoList.SingleOrDefault(x => x.MCT == mctCode);
+                                            if (stateMSICode != null)
                                             {
                                                 // The state is still cleaned up when no formset
                                                 // matched; the cleanup then receives a null formset.
-                                                UninstallOrCleanUpState(tempFormSetInfo, s, value.ToString());
+                                                UninstallOrCleanUpState(stateFormsetInfo, stateMSICode, value.ToString());
                                             }
                                         }
                                     }
@@ -360,15 +360,15 @@ namespace TTCleanStates.ViewModel
             Utility.Logger.Instance.FlushIt();
         }
 
-        private static void ClearStateFromRegistry(KeyValuePair<string, string> GUID)
+        private static void ClearStateFromRegistry(KeyValuePair<string, string> stateGUID)
         {
-            Utility.Logger.Instance.Info("MainViewModel:ClearStateFromRegistry() - Clean " + GUID.Key + " State");
+            Utility.Logger.Instance.Info("MainViewModel:ClearStateFromRegistry() - Clean " + stateGUID.Key + " State");
             Guid productCode;
             // msiexec is only started for a code that parses as a GUID; anything else is logged
             // and skipped.
-            if (!Guid.TryParse(GUID.Value, out productCode))
+            if (!Guid.TryParse(stateGUID.Value, out productCode))
             {
-                Utility.Logger.Instance.Error("MainViewModel:ClearStateFromRegistry() - Invalid product code for " + GUID.Key);
+                Utility.Logger.Instance.Error("MainViewModel:ClearStateFromRegistry() - Invalid product code for " + stateGUID.Key);
                 return;
             }
             Process p = new Process();
@@ -378,7 +378,7 @@ namespace TTCleanStates.ViewModel
             p.Start();
             // Waits for msiexec to finish so uninstalls run one after another.
             p.WaitForExit();
-            Utility.Logger.Instance.Info("MainViewModel:ClearStateFromRegistry() - Removed  " + GUID.Key + " State");
+            Utility.Logger.Instance.Info("MainViewModel:ClearStateFromRegistry() - Removed  " + stateGUID.Key + " State");
         }
 
         private bool CanExecutePerStatesRemoveCommand()
@@ -431,10 +431,10 @@ namespace TTCleanStates.ViewModel
             {
                 // The match ignores case: the installed state's name is compared with the formset
                 // code.
-                var tempFormSetInfo = FormsetInfoList.FirstOrDefault(o => o.MCT != null && o.MCT.ToUpper().Equals(SelectedInstalledState.State.ToUpper()));
-                if (tempFormSetInfo != null)
+                var stateFormsetInfo = FormsetInfoList.FirstOrDefault(o => o.MCT != null && o.MCT.ToUpper().Equals(SelectedInstalledState.State.ToUpper()));
+                if (stateFormsetInfo != null)
                 {
-                    EntitlementUtility.EncryptAndSavePersonalEntitlementFile(tempFormSetInfo.MCT, tempFormSetInfo.FormsetId, this.IsBizSKU);
+                    EntitlementUtility.EncryptAndSavePersonalEntitlementFile(stateFormsetInfo.MCT, stateFormsetInfo.FormsetId, this.IsBizSKU);
                     // Reloading the details brings the repaired state's new error status into the
                     // list.
                     RefreshProductDetails();
@@ -455,17 +455,17 @@ namespace TTCleanStates.ViewModel
                 if (!IsProcessOpen("TurboTax"))
                 {
                     // Builds the key for the state product code: "w", the lowercase code, then
-                    // "bpm" for business or "per" for personal, for example "wcaper".
+                    // "bpm" for business or "per" for personal, for example "wcaiper".
                     string stateMSICode = String.Format("w{0}{1}", stateFSInfo.MCT.ToLower(), this.IsBizSKU ? "bpm" : "per");
                     Utility.Logger.Instance.Info("StateMSICode:  " + stateMSICode);
                     // Only states with a known product code for the current edition can be
                     // removed; all others are logged and skipped.
-                    if (AllStateGUIDs.ContainsKey(stateMSICode))
+                    if (allStateGUIDs.ContainsKey(stateMSICode))
                     {
                         if (StatesRemoveConfirmEvent != null && StatesRemoveConfirmEvent("Are you sure you want to uninstall " + stateFSInfo.DisplayName + ", a state installed for " + applicationName + "?"))
                         {
                             this.NotifyPerStatesRemoveProgressEvent(true);
-                            UninstallOrCleanUpState(stateFSInfo, stateMSICode, AllStateGUIDs[stateMSICode]);
+                            UninstallOrCleanUpState(stateFSInfo, stateMSICode, allStateGUIDs[stateMSICode]);
                             this.NotifyPerStatesRemoveProgressEvent(false);
                         }
                         else
@@ -519,11 +519,11 @@ namespace TTCleanStates.ViewModel
             this.IsPerStatesRemoveEnabled = true;
             if (IsBizSKU)
             {
-                AllStateGUIDs = this.businessGUIDs.GetGUIDs();
+                allStateGUIDs = this.businessGUIDs.GetGUIDs();
             }
             else
             {
-                AllStateGUIDs = this.personalGUIDs.GetGUIDs();
+                allStateGUIDs = this.personalGUIDs.GetGUIDs();
             }
 
             installConfigFilePath = EntitlementUtility.GetInstallConfigFilePath(applicationName);

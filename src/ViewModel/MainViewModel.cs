@@ -444,7 +444,7 @@ namespace TTCleanStates.ViewModel
 
         private bool CanExecuteRepairStateCommand()
         {
-            return SelectedInstalledState != null && SelectedInstalledState.IsError == true;
+            return SelectedInstalledState != null && SelectedInstalledState.IsError;
         }
 
         private void ExecuteSingleStatesRemoveCommand(FormsetInfo stateFSInfo)
@@ -555,9 +555,9 @@ namespace TTCleanStates.ViewModel
                         {
                             // Of the prd.ini entries, only the "Product" key sets currentSKU; if
                             // it is missing, the previous value stays.
-                            if (fileEntry["Key"].InnerText.ToString().Equals("Product"))
+                            if (fileEntry["Key"].InnerText.Equals("Product"))
                             {
-                                currentSKU = fileEntry["Value"].InnerText.ToString();
+                                currentSKU = fileEntry["Value"].InnerText;
                             }
                         }
                     }

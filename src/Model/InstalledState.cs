@@ -9,11 +9,11 @@ namespace TTCleanStates.Model
     /// </summary>
     public class InstalledState : IEntitlementInstalledItem
     {
-        public InstalledState(string n, string s, string p)
+        public InstalledState(string name, string state, string paymentMethod)
         {
-            this.state = s;
-            this.name = n;
-            this.paymentMethod = p;
+            this.state = state;
+            this.name = name;
+            this.paymentMethod = paymentMethod;
         }
 
         private string state;

@@ -11,11 +11,11 @@ namespace TTCleanStates.Model
         /// <summary>
         /// The second argument is stored as the SKU.
         /// </summary>
-        public InstalledUpgrade(string n, string u, string p)
+        public InstalledUpgrade(string name, string sku, string paymentMethod)
         {
-            this.name = n;
-            this.sku = u;
-            this.paymentMethod = p;
+            this.name = name;
+            this.sku = sku;
+            this.paymentMethod = paymentMethod;
         }
 
         private string sku;

@@ -9,7 +9,7 @@ namespace TTCleanStates.ViewModel.Repository
     /// </summary>
     class BusinessGUIDs
     {
-        private Dictionary<string, string> productGUIDs; //key is formset, value is GUID
+        private Dictionary<string, string> productGUIDs; //key is the state MSI code, value is GUID
 
         public BusinessGUIDs()
         {
